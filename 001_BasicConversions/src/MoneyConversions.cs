@@ -64,7 +64,7 @@ public static class MoneyConversions
         // A lone minus, as typed while entering a negative number, is read as zero.
         if (sValue == "-")
         {
-            return "0,00";
+            return "0.00";
         }
         // Spaces and thousands separators are removed before the decimal separator becomes '.'.
         // Example: "22.254,25" becomes "22254.25".
@@ -363,8 +363,8 @@ public static class MoneyConversions
                 }
                 else
                 {
-                    //Carry over to the integer part and pad with zeros
-                    finals = AddZeros(Convert.ToString(int.Parse(beforeSeparator) + 1));
+                    //Carry over to the integer part, away from zero, and pad with zeros
+                    finals = AddZeros(Convert.ToString(int.Parse(beforeSeparator) + (beforeSeparator.StartsWith("-") ? -1 : 1)));
                 }
                 return Convert.ToDecimal(finals);
 
