@@ -52,6 +52,9 @@ public class MoneyConversionsTests
         Assert.Equal("2,00", MoneyConversions.RoundToMoney(1.995m, 2).ToString());
         Assert.Equal("-2,00", MoneyConversions.RoundToMoney(-1.995m, 2).ToString());
         Assert.Equal("-1,00", MoneyConversions.RoundToMoney(-0.995m, 2).ToString());
+        // With zero places the fraction is dropped and a carry adds no decimals.
+        Assert.Equal("3", MoneyConversions.RoundToMoney(2.5m, 0).ToString());
+        Assert.Equal("-2", MoneyConversions.RoundToMoney(-2.4m, 0).ToString());
         Assert.Equal("2", MoneyConversions.RoundToInt("2,5"));
         Assert.Equal("4", MoneyConversions.RoundToInt("3,5"));
     }

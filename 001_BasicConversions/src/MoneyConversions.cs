@@ -352,19 +352,20 @@ public static class MoneyConversions
 
                 //Check 5 after "," if previous not lost, rounding by .5
                 if (int.Parse(afterSeparator.Substring(iDecimalPlaces, 1)) >= 5)
-                    s2 = Convert.ToString(int.Parse(s2) + 1).PadLeft(iDecimalPlaces, '0');
+                    s2 = Convert.ToString(int.Parse("0" + s2) + 1).PadLeft(iDecimalPlaces, '0');
 
                 // When the increment reaches 10^iDecimalPlaces the fraction has overflowed its
                 // width. Example: "99"+1 = 100 with 2 places, so the integer part must carry
                 // instead.
-                if (int.Parse(s2) < (double)Math.Pow(10, iDecimalPlaces))
+                if (int.Parse("0" + s2) < (double)Math.Pow(10, iDecimalPlaces))
                 {
                     finals = beforeSeparator + "," + s2;
                 }
                 else
                 {
                     //Carry over to the integer part, away from zero, and pad with zeros
-                    finals = AddZeros(Convert.ToString(int.Parse(beforeSeparator) + (beforeSeparator.StartsWith("-") ? -1 : 1)));
+                    bool bChange = false;
+                    finals = AddZeros(Convert.ToString(int.Parse(beforeSeparator) + (beforeSeparator.StartsWith("-") ? -1 : 1)), iDecimalPlaces, ref bChange);
                 }
                 return Convert.ToDecimal(finals);
 
