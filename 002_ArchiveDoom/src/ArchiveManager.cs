@@ -150,10 +150,8 @@ namespace ArchiveDoom
 
         private static void ExtractEntry(Stream fs, CentralEntry entry, string outputDir, string password)
         {
-            // katalog lub pusty wpis
+            // katalog
             if (entry.Name.EndsWith("/") || entry.Name.EndsWith("\\"))
-                return;
-            if (entry.CompressedSize == 0 && entry.UncompressedSize == 0)
                 return;
 
             fs.Seek(entry.LocalHeaderOffset, SeekOrigin.Begin);
