@@ -143,7 +143,7 @@ public static class MoneyConversions
         {
             return decimal.Zero;
         }
-        return Convert.ToDecimal(RoundToMoney(ConvertToDecimal(sValue), iDecimalPlaces));
+        return RoundToMoney(ConvertToDecimal(sValue), iDecimalPlaces);
     }
 
     public static decimal RoundToMoney(decimal dValue)
@@ -357,7 +357,7 @@ public static class MoneyConversions
                 // When the increment reaches 10^iDecimalPlaces the fraction has overflowed its
                 // width. Example: "99"+1 = 100 with 2 places, so the integer part must carry
                 // instead.
-                if (int.Parse("0" + s2) < (double)Math.Pow(10, iDecimalPlaces))
+                if (int.Parse("0" + s2) < Math.Pow(10, iDecimalPlaces))
                 {
                     finals = beforeSeparator + "," + s2;
                 }
