@@ -500,8 +500,8 @@ public static class MoneyConversions
             }
         }
         //Deklaracje
-        string sAfterDummyFirst = "";
-        string sAfterDummy = "";
+        string sFractionPart = "";
+        string sIntegerPart = "";
         if (string.IsNullOrWhiteSpace(sTMPValue))
         {
             return sValue;
@@ -516,10 +516,10 @@ public static class MoneyConversions
             // appended unchanged after grouping.
             while (sTMPValue[i] != ClsCulture.CDecimalsSeparator)
             {
-                sAfterDummyFirst = Convert.ToString(sTMPValue[i]) + sAfterDummyFirst;
+                sFractionPart = Convert.ToString(sTMPValue[i]) + sFractionPart;
                 i--;
             }
-            sAfterDummyFirst = Convert.ToString(sTMPValue[i]) + sAfterDummyFirst;
+            sFractionPart = Convert.ToString(sTMPValue[i]) + sFractionPart;
             i--;
         }
 
@@ -535,7 +535,7 @@ public static class MoneyConversions
                 if (iThousands == 4)
                 {
                     //Zwykły dodawanie separatora tysięcy
-                    sAfterDummy = Convert.ToString(sTMPValue[k]) + ClsCulture.CThousandsSeparator + sAfterDummy;
+                    sIntegerPart = Convert.ToString(sTMPValue[k]) + ClsCulture.CThousandsSeparator + sIntegerPart;
                     // With bIsFokus true the counter restarts at 0 instead of 1, which spaces the
                     // following groups one digit wider.
                     if (bIsFokus == false)
@@ -549,7 +549,7 @@ public static class MoneyConversions
                 }
                 else
                 {
-                    sAfterDummy = Convert.ToString(sTMPValue[k]) + sAfterDummy;
+                    sIntegerPart = Convert.ToString(sTMPValue[k]) + sIntegerPart;
                 }
             }
             else
@@ -558,18 +558,18 @@ public static class MoneyConversions
                 // only when they fall exactly on a group boundary, so misplaced ones are dropped.
                 if (iThousands == 4)
                 {
-                    sAfterDummy = Convert.ToString(sTMPValue[k]) + sAfterDummy;
+                    sIntegerPart = Convert.ToString(sTMPValue[k]) + sIntegerPart;
                     iThousands = 0;
                 }
             }
         }
         if (bMinus == false)
         {
-            return sAfterDummy + sAfterDummyFirst; //wpisanie reszty liczby za wstawkami
+            return sIntegerPart + sFractionPart; //wpisanie reszty liczby za wstawkami
         }
         else
         {
-            return "-" + sAfterDummy + sAfterDummyFirst; //wpisanie reszty liczby za wstawkami
+            return "-" + sIntegerPart + sFractionPart; //wpisanie reszty liczby za wstawkami
         }
     }
 
