@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -141,8 +142,7 @@ namespace ArchiveDoom
 
             for (long i = buf.Length - 22; i >= 0; i--)
             {
-                if (buf[i] == 0x50 && buf[i + 1] == 0x4B &&
-                    buf[i + 2] == 0x05 && buf[i + 3] == 0x06)
+                if (BinaryPrimitives.ReadUInt32LittleEndian(buf.AsSpan((int)i)) == SIG_EOCD)
                     return searchStart + i;
             }
             throw new InvalidDataException("Brak rekordu EOCD – to nie jest plik ZIP.");
