@@ -265,7 +265,7 @@ namespace ArchiveDoom
         private static byte DecryptByte(uint[] keys, byte cipherByte)
         {
             uint temp = keys[2] | 2;
-            byte plain = (byte)(cipherByte ^ (byte)((temp * (temp ^ 1u)) >> 8));
+            byte plain = (byte)(cipherByte ^ ((temp * (temp ^ 1u)) >> 8));
             UpdateKeys(keys, plain);
             return plain;
         }
